@@ -51,7 +51,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
         private static readonly Dictionary<GrammarType, BaseGrammar> Grammars = new Dictionary
             <GrammarType, BaseGrammar>
             {
-                {GrammarType.Control, new Control()},
+                {GrammarType.Control, new Grammars.Control()},
                 {GrammarType.PeriodClause, new PeriodClause()}
             };
 
@@ -236,7 +236,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
         /// A plain boolean result is wrapped in a scalar matrix; a rule with errors yields a scalar
         /// holding null.
         /// </summary>
-        internal BooleanMatrix<Matrix<double, DoubleCalculator>> Execute(IExternalRuntime externalRuntime, IArithmeticSetup arithmeticSetup, bool weak, IGatherSource gatherSource)
+        internal BooleanMatrix<Matrix<double, DoubleCalculator>> Execute(IExternalRuntime externalRuntime, IArithmeticSetup arithmeticSetup, bool weak, IGatherSource gatherSource = null)
         {
             if (Errors.Count == 0)
             {

@@ -26,7 +26,8 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
         [Description("Ошибка")]
         Error = 1,
         [Description("Блокировка")]
-        Blocked = -1
+        Blocked = -1,
+        Default = Warning
     }
 
     /// <summary>

@@ -29,6 +29,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Runtime.Types
         [System.ComponentModel.Description("векторный")]
         Vector,
         [System.ComponentModel.Description("матричный")]
-        Matrix
+        Matrix,
+        NoCollapsible
     }
 }

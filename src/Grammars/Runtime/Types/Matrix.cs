@@ -264,7 +264,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Runtime.Types
     {
       BooleanMatrix<Matrix<T, C>> result = null;
       chosenIndex = -1;
-      if (matrix.Kind != RawMatrix<T>.MatrixKind.NoCollapsible)
+      if (matrix.Kind != MatrixKind.NoCollapsible)
       {
         for (var i = 0; i < matrixToTest.Matrixes.Count; i++)
         {
@@ -314,6 +314,200 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Runtime.Types
         }
       }
 
+      return result;
+    }
+
+    public static Matrix<T, C> operator +(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoOperation(left, right, s_calculator.Add);
+    }
+
+    public static Matrix<T, C> operator +(Matrix<T, C> left, T right)
+    {
+      return DoOperation(left, CreateScalarMatrix(right), s_calculator.Add);
+    }
+
+    public static Matrix<T, C> operator +(T left, Matrix<T, C> right)
+    {
+      return DoOperation(CreateScalarMatrix(left), right, s_calculator.Add);
+    }
+
+    public static Matrix<T, C> operator -(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoOperation(left, right, s_calculator.Sub);
+    }
+
+    public static Matrix<T, C> operator -(Matrix<T, C> left, T right)
+    {
+      return DoOperation(left, CreateScalarMatrix(right), s_calculator.Sub);
+    }
+
+    public static Matrix<T, C> operator -(T left, Matrix<T, C> right)
+    {
+      return DoOperation(CreateScalarMatrix(left), right, s_calculator.Sub);
+    }
+
+    public static Matrix<T, C> operator *(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoOperation(left, right, s_calculator.Mul);
+    }
+
+    public static Matrix<T, C> operator *(Matrix<T, C> left, T right)
+    {
+      return DoOperation(left, CreateScalarMatrix(right), s_calculator.Mul);
+    }
+
+    public static Matrix<T, C> operator *(T left, Matrix<T, C> right)
+    {
+      return DoOperation(CreateScalarMatrix(left), right, s_calculator.Mul);
+    }
+
+    public static Matrix<T, C> operator /(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoOperation(left, right, s_calculator.Div);
+    }
+
+    public static Matrix<T, C> operator /(Matrix<T, C> left, T right)
+    {
+      return DoOperation(left, CreateScalarMatrix(right), s_calculator.Div);
+    }
+
+    public static Matrix<T, C> operator /(T left, Matrix<T, C> right)
+    {
+      return DoOperation(CreateScalarMatrix(left), right, s_calculator.Div);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator <(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoCompare(left, right, s_calculator.LT);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator <(Matrix<T, C> left, T right)
+    {
+      return DoCompare(left, CreateScalarMatrix(right), s_calculator.LT);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator <(T left, Matrix<T, C> right)
+    {
+      return DoCompare(CreateScalarMatrix(left), right, s_calculator.LT);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator >(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoCompare(left, right, s_calculator.GT);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator >(Matrix<T, C> left, T right)
+    {
+      return DoCompare(left, CreateScalarMatrix(right), s_calculator.GT);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator >(T left, Matrix<T, C> right)
+    {
+      return DoCompare(CreateScalarMatrix(left), right, s_calculator.GT);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator <=(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoCompare(left, right, s_calculator.LTE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator <=(Matrix<T, C> left, T right)
+    {
+      return DoCompare(left, CreateScalarMatrix(right), s_calculator.LTE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator <=(T left, Matrix<T, C> right)
+    {
+      return DoCompare(CreateScalarMatrix(left), right, s_calculator.LTE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator >=(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoCompare(left, right, s_calculator.GTE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator >=(Matrix<T, C> left, T right)
+    {
+      return DoCompare(left, CreateScalarMatrix(right), s_calculator.GTE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator >=(T left, Matrix<T, C> right)
+    {
+      return DoCompare(CreateScalarMatrix(left), right, s_calculator.GTE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator ==(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoCompare(left, right, s_calculator.EQ);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator ==(Matrix<T, C> left, T right)
+    {
+      return DoCompare(left, CreateScalarMatrix(right), s_calculator.EQ);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator ==(T left, Matrix<T, C> right)
+    {
+      return DoCompare(CreateScalarMatrix(left), right, s_calculator.EQ);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator !=(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoCompare(left, right, s_calculator.NE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator !=(Matrix<T, C> left, T right)
+    {
+      return DoCompare(left, CreateScalarMatrix(right), s_calculator.NE);
+    }
+
+    public static BooleanMatrix<Matrix<T, C>> operator !=(T left, Matrix<T, C> right)
+    {
+      return DoCompare(CreateScalarMatrix(left), right, s_calculator.NE);
+    }
+
+    public static Matrix<T, C> Nullif(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoOperation(left, right, s_calculator.Nullif);
+    }
+
+    public static Matrix<T, C> Nullif(Matrix<T, C> left, T right)
+    {
+      return DoOperation(left, CreateScalarMatrix(right), s_calculator.Nullif);
+    }
+
+    public static Matrix<T, C> Nullif(T left, Matrix<T, C> right)
+    {
+      return DoOperation(CreateScalarMatrix(left), right, s_calculator.Nullif);
+    }
+
+    public static Matrix<T, C> Isnull(Matrix<T, C> left, Matrix<T, C> right)
+    {
+      return DoOperation(left, right, s_calculator.Isnull);
+    }
+
+    public static Matrix<T, C> Isnull(Matrix<T, C> left, T right)
+    {
+      return DoOperation(left, CreateScalarMatrix(right), s_calculator.Isnull);
+    }
+
+    public static Matrix<T, C> Isnull(T left, Matrix<T, C> right)
+    {
+      return DoOperation(CreateScalarMatrix(left), right, s_calculator.Isnull);
+    }
+
+    /// <summary>
+    /// Sums the rows of every submatrix per column; rows whose keys have specifics are summed per
+    /// row code and first specific.
+    /// </summary>
+    public static Matrix<T, C> Sum(Matrix<T, C> matrix)
+    {
+      var result = new Matrix<T, C>();
+      foreach (var raw in matrix.Matrixes)
+      {
+        result.Matrixes.Add(raw.ColSpec1Convolution(s_calculator.Add));
+      }
       return result;
     }
 
