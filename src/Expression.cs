@@ -42,8 +42,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
     private readonly object _valuesLock = new Object();
 
     /// <summary>
-    /// Bad numeric attributes do not throw: they set Mode to Blocked, but Init then overwrites
-    /// Mode, so the block only survives if parsing or validation fails later.
+    /// Bad numeric attributes do not throw: they set Mode to Blocked, which Init keeps.
     /// </summary>
     public Expression(XmlNode controlNode)
     {
@@ -159,7 +158,8 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
       // Defaults: two decimal places, zero tolerance, Mode.Default.
       Precision = precision ?? 2;
       Fault = fault ?? 0;
-      Mode = mode ?? Mode.Default;
+      if (Mode != Mode.Blocked)
+        Mode = mode ?? Mode.Default;
       // Any parse error in any of the three parts blocks the control and leaves Stage at Parsing,
       // which records where it stopped.
       foreach (var pair in Expr)

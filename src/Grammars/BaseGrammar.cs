@@ -58,9 +58,10 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
             this.ExternalRuntime = externalRuntime;
             this.ArithmeticSetup = arithmeticSetup;
             this.GatherSource = gatherSource;
-            // This is a static field, so it affects every Matrix calculation in the process, and
+            // These are static fields, so they affect every Matrix calculation in the process, and
             // the last Run wins when grammars run concurrently.
             Matrix<double, Runtime.CalculationEngine.DoubleCalculator>.ArithmeticSetup = arithmeticSetup;
+            Matrix<double, Runtime.CalculationEngine.DoubleCalculator>.Weak = weak;
             this.Weak = weak;
 
             // The interpreter is created once and reused; later runs with a different weak flag or
