@@ -13,8 +13,7 @@ namespace Irony.Ast
 {
     public enum AstMode
     {
-        Read,
-        Write
+        Read
     }
 
     public interface IBrowsableAstNode
@@ -69,11 +68,6 @@ namespace Irony.Ast
         {
             return ChildNodes;
         }
-
-        public override string ToString()
-        {
-            return AsString;
-        }
     }
 
     /// <summary>Pushes its token's value: an int or a double for a number, the text for an identifier.</summary>
@@ -85,7 +79,6 @@ namespace Irony.Ast
         {
             base.Init(context, treeNode);
             Value = treeNode.Token.Value;
-            AsString = treeNode.Token.Text;
         }
 
         public override void EvaluateNode(EvaluationContext context, AstMode mode)
@@ -107,7 +100,6 @@ namespace Irony.Ast
             Left = AddChild("Arg", treeNode.ChildNodes[0]);
             Op = treeNode.ChildNodes[1].FindTokenAndGetText();
             Right = AddChild("Arg", treeNode.ChildNodes[2]);
-            AsString = Op;
         }
 
         public override void EvaluateNode(EvaluationContext context, AstMode mode)

@@ -15,7 +15,6 @@ namespace Irony.Parsing
     [Flags]
     public enum LanguageFlags
     {
-        None = 0,
         CreateAst = 1,
         SupportsInterpreter = 2,
         AutoDetectTransient = 4
@@ -25,7 +24,6 @@ namespace Irony.Parsing
     [Flags]
     public enum NumberOptions
     {
-        None = 0,
         AllowStartEndDot = 1,
         IntOnly = 2,
         AllowSign = 8
