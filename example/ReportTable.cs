@@ -88,13 +88,13 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Example
         private RawMatrix<double> GetValues(List<Cell> cells, int section, ValueList rows, ValueList columns, List<ValueList> specifics)
         {
             var columnCodes = Expand(columns, CoordSelector.Column, section);
+            var specificValues = specifics.Select((list, i) => Expand(list, CoordSelector.Specific0 + i, section)).ToList();
             var keys = new List<string[]>();
             foreach (var row in Expand(rows, CoordSelector.Row, section))
             {
                 var combinations = new List<string[]> { new[] { row } };
-                for (var i = 0; i < specifics.Count; i++)
+                foreach (var values in specificValues)
                 {
-                    var values = Expand(specifics[i], CoordSelector.Specific0 + i, section);
                     combinations = combinations.SelectMany(key => values.Select(value => key.Concat(new[] { value }).ToArray())).ToList();
                 }
                 keys.AddRange(specifics.Count == 0 ? combinations : combinations.Where(key => _cells.Any(all => all.Any(cell => Matches(cell, section, key)))));
