@@ -129,7 +129,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
                     return false;
                 }
             }
-            return true;
+            return Errors.Count == 0;
         }
 
         /// <summary>

@@ -53,6 +53,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Tests
         public void SumAddsTheRowsOfEachColumn()
         {
             Assert.Equal(3, Assert.Single(IntMatrix.Sum(Column()).Matrixes)[0, 0]);
+            Assert.Empty(Assert.Single(IntMatrix.Sum(new IntMatrix(1, new string[0][], new[] { "1" })).Matrixes).Rows);
         }
     }
 }

@@ -29,6 +29,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Tests
             Assert.Equal(Mode.Blocked, expression.Mode);
             Assert.False(expression.IsValid);
             Assert.StartsWith("[Ошибка в позиции 9]", Assert.Single(expression.Expr[ExpressionPart.Rule].Errors));
+            Assert.False(expression.Expr[ExpressionPart.Rule].Validate());
         }
 
         [Fact]

@@ -104,11 +104,11 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Ast.Control
             var arg2 = context.Data.Pop();
             var arg1 = context.Data.Pop();
 
-            // Two scalars give the first one, or a null scalar matrix when they are equal, e.g.
-            // nullif(5, 5) yields null and nullif(5, 3) yields 5.
+            // Two scalars give the first one, or a null scalar matrix when they are equal as numbers,
+            // e.g. nullif(5, 5.0) yields null and nullif(5, 3) yields 5.
             if (arg1 is ValueType && arg2 is ValueType)
             {
-                return !arg1.Equals(arg2) ? arg1 : Matrix<double, DoubleCalculator>.CreateScalarMatrix(null);
+                return !Convert.ToDouble(arg1).Equals(Convert.ToDouble(arg2)) ? arg1 : Matrix<double, DoubleCalculator>.CreateScalarMatrix(null);
             }
 
             if (arg1 is Matrix<double,DoubleCalculator> && arg2 is Matrix<double,DoubleCalculator>)

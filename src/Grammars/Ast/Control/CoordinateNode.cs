@@ -26,10 +26,12 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Ast.Control
         public override void Init(ParsingContext context, ParseTreeNode treeNode)
         {
             base.Init(context, treeNode);
-            // The error is only recorded, so fewer than three children still fail on the indexing
-            // below.
+            // Fewer than three children are a parser error, and the node is left unfilled.
             if (treeNode.ChildNodes.Count < 3)
+            {
                 context.AddParserError("Координаты должны задаваться тройкой (секция, строка, графа)");
+                return;
+            }
             Section = AddChild("section", treeNode.ChildNodes[0]);
             Row = AddChild("row", treeNode.ChildNodes[1]);
             Col = AddChild("col", treeNode.ChildNodes[2]);

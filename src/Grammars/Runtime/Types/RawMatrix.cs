@@ -330,8 +330,9 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Runtime.Types
         public RawMatrix<T> ColSpec1Convolution(ValueOp op)
         {
             // Row keys with one level fold like ColConvolution. Otherwise rows are grouped by
-            // their first two key parts, and every key must have at least two parts.
-            if (Rows[0].Length <= 1)
+            // their first two key parts, and every key must have at least two parts; a matrix
+            // without rows gives a result without rows.
+            if (RowCount > 0 && Rows[0].Length <= 1)
                 return ColConvolution(op);
             int lc = ColCount;
             int la = RowCount;
@@ -377,9 +378,9 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Runtime.Types
                     }
                     temp = op(temp, Values[ri][ci]);
                 }
-                // Flushes the last group; for an empty matrix this writes to row 0 of a zero-row
-                // result.
-                result[cri, ci] = temp;
+                // Flushes the last group; an empty matrix has none.
+                if (la > 0)
+                    result[cri, ci] = temp;
             }
             return result;
         }
