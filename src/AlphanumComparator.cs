@@ -49,11 +49,8 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
         /// <returns>Возвращает целое</returns>
         public int Compare(String x, String y)
         {
-            String s1 = x as string;
-            String s2 = y as string;
-            
             // A null on either side compares as equal, even against a non-empty string.
-            if (s1 == null || s2 == null)
+            if (x == null || y == null)
             {
                 return 0;
             }
@@ -61,45 +58,45 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia
             int thisMarker = 0, thatMarker = 0;
             long thisNumericChunk = 0, thatNumericChunk = 0;
             
-            while ((thisMarker < s1.Length) || (thatMarker < s2.Length))
+            while ((thisMarker < x.Length) || (thatMarker < y.Length))
             {
                 // When one string runs out while equal so far, the shorter one sorts first, for
                 // example "a1" before "a1b".
-                if (thisMarker >= s1.Length)
+                if (thisMarker >= x.Length)
                 {
                     return -1;
                 }
-                else if (thatMarker >= s2.Length)
+                else if (thatMarker >= y.Length)
                 {
                     return 1;
                 }
                 
-                char thisCh = s1[thisMarker];
-                char thatCh = s2[thatMarker];
+                char thisCh = x[thisMarker];
+                char thatCh = y[thatMarker];
                 
                 // Each pass takes one maximal run of digits or of non-digits from each string.
                 StringBuilder thisChunk = new StringBuilder();
                 StringBuilder thatChunk = new StringBuilder();
                 
-                while ((thisMarker < s1.Length) && (thisChunk.Length == 0 || this.InChunk(thisCh, thisChunk[0])))
+                while ((thisMarker < x.Length) && (thisChunk.Length == 0 || this.InChunk(thisCh, thisChunk[0])))
                 {
                     thisChunk.Append(thisCh);
                     thisMarker++;
                     
-                    if (thisMarker < s1.Length)
+                    if (thisMarker < x.Length)
                     {
-                        thisCh = s1[thisMarker];
+                        thisCh = x[thisMarker];
                     }
                 }
                 
-                while ((thatMarker < s2.Length) && (thatChunk.Length == 0 || this.InChunk(thatCh, thatChunk[0])))
+                while ((thatMarker < y.Length) && (thatChunk.Length == 0 || this.InChunk(thatCh, thatChunk[0])))
                 {
                     thatChunk.Append(thatCh);
                     thatMarker++;
                     
-                    if (thatMarker < s2.Length)
+                    if (thatMarker < y.Length)
                     {
-                        thatCh = s2[thatMarker];
+                        thatCh = y[thatMarker];
                     }
                 }
 

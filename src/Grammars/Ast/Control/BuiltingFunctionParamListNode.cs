@@ -19,7 +19,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Ast.Control
         {
             base.Init(context, treeNode);
 
-            foreach (ParseTreeNode child in (List<ParseTreeNode>)treeNode.ChildNodes)
+            foreach (ParseTreeNode child in treeNode.ChildNodes)
             {
                 AddChild("parameter", child);
             }

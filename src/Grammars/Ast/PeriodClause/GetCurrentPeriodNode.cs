@@ -28,7 +28,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Ast.PeriodClause
 
             // Only the first child's token is used, lowercased, so "&NP" and "&np" give the same
             // name.
-            Name = ((List<ParseTreeNode>)treeNode.ChildNodes)[0].FindTokenAndGetText().ToLower();
+            Name = treeNode.ChildNodes[0].FindTokenAndGetText().ToLower();
 
             AsString = Name;
         }
