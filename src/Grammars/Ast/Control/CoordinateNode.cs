@@ -72,9 +72,8 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars.Ast.Control
                     if (Specifics[i] is ValueListNode || Specifics[i] is AllValuesNode)
                     {
                         context.Data.Push(section);
-                        // Extra coordinates use selector values from 2 upward: the first extra one
-                        // is 2, the third is 4.
-                        context.Data.Push((CoordSelector)(2 + i));
+                        // Extra coordinates use the specific selectors in order, from Specific0.
+                        context.Data.Push(CoordSelector.Specific0 + i);
                     }
                     Specifics[i].Evaluate(context, AstMode.Read);
                 }
