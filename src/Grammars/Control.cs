@@ -46,7 +46,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
             #region Типы нетерминальных символов
 
             var condition = new NonTerminal("условие");
-            var logicalIndets = new NonTerminal("логическое выражение");
+            var logicalIdents = new NonTerminal("логическое выражение");
             var booleanUnionMethod = new NonTerminal("объединение", typeof(LogicalPredicatNode));
             var boolOps = new NonTerminal("логическая операция", "operator");
             var mathPrecedenceMethod = new NonTerminal("арифметическое выражение", typeof(BinaryOperationNode));
@@ -88,10 +88,10 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
             var inMeasureSelector = new NonTerminal("значения специфики");
             var inMeasureValueList = new NonTerminal("список значений специфики", typeof(ValueListNode));
             var inMeasureValue = new NonTerminal("значение специфики");
-            var inMeasureGreateqRep = new NonTerminal("диапазон специфик", typeof(RangeNode));
+            var inMeasureRange = new NonTerminal("диапазон специфик", typeof(RangeNode));
             var posValueList = new NonTerminal("список позиций", typeof(ValueListNode));
             var posValue = new NonTerminal("позиция", typeof(IdentifierNode));
-            var posGreateqRep = new NonTerminal("диапазон", typeof(RangeNode));
+            var posRange = new NonTerminal("диапазон", typeof(RangeNode));
             var allValuesSelector = new NonTerminal("все значения", typeof(AllValuesNode));
 
             #endregion
@@ -129,7 +129,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
 
             condition.Rule = booleanUnionMethod | 
                     "(" + condition + ")" |
-                    logicalIndets;
+                    logicalIdents;
             
             booleanUnionMethod.Rule = condition + boolOps + condition;
 
@@ -138,15 +138,15 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
             var leftParen = ToTerm("(");
             var rightParen = ToTerm(")");
 
-            logicalIndets.Rule =
+            logicalIdents.Rule =
                 predicateMethod |
                 mathIdents |
                 periodClause |
-                leftParen + logicalIndets + rightParen;
+                leftParen + logicalIdents + rightParen;
 
             // Comparisons in general conditions are written between bars, for example {…} |>=| 0;
             // this keeps them apart from the unbarred period comparison.
-            predicateMethod.Rule = logicalIndets + comparisonSugaredOps + logicalIndets;
+            predicateMethod.Rule = logicalIdents + comparisonSugaredOps + logicalIdents;
 
             comparisonSugaredOps.Rule = ToTerm("|") + comparisonOps + ToTerm("|");
 
@@ -200,18 +200,18 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
             inMeasureSelector.Rule = allValuesSelector | inMeasureValueList;
             inMeasureValueList.Rule = MakePlusRule(inMeasureValueList, ToTerm(","), inMeasureValue);
 
-            inMeasureValue.Rule = specificId | inMeasureGreateqRep;
+            inMeasureValue.Rule = specificId | inMeasureRange;
 
             // Both ends of a range use specific identifiers, for example 1.1-1.5.
-            inMeasureGreateqRep.Rule = specificId + ToTerm("-") + specificId;
+            inMeasureRange.Rule = specificId + ToTerm("-") + specificId;
             firstInMeasureIdent.Rule = "[" + number + "]";
             coord.Rule = "[" + coordSelector + "]";
             coordSelector.Rule = allValuesSelector | posValueList;
             posValueList.Rule = MakePlusRule(posValueList, ToTerm(","), posValue);
             
-            posValue.Rule = number | posGreateqRep;
+            posValue.Rule = number | posRange;
             // A position range such as 2-7 is expanded by the range node during evaluation.
-            posGreateqRep.Rule = number + ToTerm("-") + number;
+            posRange.Rule = number + ToTerm("-") + number;
 
             //Регистрируем в грамматике операторы и их приоритеты
             RegisterOperators(1, "or");
@@ -230,7 +230,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
 
             //Считаем нетерминалы 'временными' - они не должны попадать в финальное дерево разбора
             MarkTransient(mathOps, comparisonOps, mathUnit, coord, firstInMeasureIdent, posValue, builtinMethodIdent,
-                inMeasureSelection, sumWhatIdent, logicalIndets, boolOps, condition, mathIdents, comparisonSugaredOps,
+                inMeasureSelection, sumWhatIdent, logicalIdents, boolOps, condition, mathIdents, comparisonSugaredOps,
                 coordSelector, inMeasureSelector, inMeasureValue);
             
             #endregion

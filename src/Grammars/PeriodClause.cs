@@ -33,7 +33,7 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
             // Allows an optional "&" right after "and"/"or".
             var also = new NonTerminal("синтаксическая уловка");
             var binaryPredicat = new NonTerminal("объединение", typeof(LogicalPredicatNode));
-            var periodNumber = new NonTerminal("текущий период", typeof(Ast.PeriodClause.GetCurrentPeriodNode));
+            var currentPeriodIdent = new NonTerminal("текущий период", typeof(Ast.PeriodClause.GetCurrentPeriodNode));
 
             Root = expression;
 
@@ -46,11 +46,11 @@ namespace Draveno.Cyrovel.Websbor.DalmeVia.Grammars
 
             binaryPredicat.Rule = conditionPeriod + logical + also + conditionPeriod;
 
-            periodNumber.Rule = ToTerm("NP");
+            currentPeriodIdent.Rule = ToTerm("NP");
 
 
-            periodCondition.Rule = periodNumber + comparison + number |
-                periodNumber + "in" + "(" + periodList + ")";
+            periodCondition.Rule = currentPeriodIdent + comparison + number |
+                currentPeriodIdent + "in" + "(" + periodList + ")";
 
             periodList.Rule = MakePlusRule(periodList, ToTerm(","), number);
 
